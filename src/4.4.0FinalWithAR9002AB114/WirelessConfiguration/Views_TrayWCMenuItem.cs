@@ -9,13 +9,11 @@ using Atheros.Toolkit.Navigability;
 
 using Brilerel.WirelessConfiguration.Services;
 using Brilerel.Infrastructure;
-using Brilerel.Infrastructure.Interactivity;
 
 using ContextMenuStrip = System.Windows.Forms.ContextMenuStrip;
 using ToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
 using MessageBox = System.Windows.Forms.MessageBox;
 using MenuItem = System.Windows.Controls.MenuItem;
-using Brilerel.WirelessConfiguration.Resources;
 
 namespace Brilerel.WirelessConfiguration.Views
 {

@@ -87,7 +87,7 @@ namespace Brilerel.WirelessConfiguration.Services
         {
             get
             {
-                return this.Ipc.State == IpcState.Normal;
+                return this.Ipc.State == IpcState.Available;
             }
         }
 

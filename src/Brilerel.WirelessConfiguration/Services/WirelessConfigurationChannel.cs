@@ -2,8 +2,6 @@ using System.IO.Pipes;
 using Atheros.Remoting;
 using Brilerel.Infrastructure;
 using Brilerel.WirelessConfiguration.Models;
-using Brilerel.WirelessConfiguration.Services.DeviceServices;
-using Atheros.Net.NetworkInformation;
 using System.Diagnostics;
 
 namespace Brilerel.WirelessConfiguration.Services

@@ -6,10 +6,8 @@ namespace Brilerel.WirelessConfiguration.Services
     using System.Net;
     using Atheros.Net;
     using Atheros.Toolkit;
-    using Atheros.Toolkit.ComponentModel;
     using Atheros.Toolkit.Win32;
     using Brilerel.Infrastructure;
-    using Brilerel.WirelessConfiguration.Events;
 
     public sealed class WlanMonitor : ObservableObject, IWlanMonitor
     {

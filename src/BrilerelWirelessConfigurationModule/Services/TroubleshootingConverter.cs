@@ -10,7 +10,7 @@ namespace Brilerel.WirelessConfiguration.Services
     using System.Windows.Media;
     using Atheros.Toolkit;
     using Microsoft.Win32;
-    using Brilerel.WirelessConfiguration.Models.Troubleshoot;
+    using static Brilerel.WirelessConfiguration.Models.Troubleshoot;
 
     public static class TroubleshootingToFlowDocumentConverter
     {

@@ -2,10 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Brilerel.WirelessConfiguration.Services;
 using System.Windows.Interop;
-using Brilerel.Infrastructure.Interactivity;
 using Atheros.Toolkit.Navigability;
 using Atheros.Toolkit;
-using Brilerel.Infrastructure.Interactivity.Modalities;
 using Atheros.Remoting;
 
 namespace Brilerel.WirelessConfiguration.Views

@@ -2,7 +2,7 @@ using System;
 using Atheros.Remoting;
 using Atheros.Toolkit;
 using Brilerel.WirelessConfiguration.Models;
-using Brilerel.WirelessConfiguration.Models.Troubleshoot;
+using static Brilerel.WirelessConfiguration.Models.Troubleshoot;
 using Microsoft.Win32;
 using Brilerel.Infrastructure;
 using System.Diagnostics;
