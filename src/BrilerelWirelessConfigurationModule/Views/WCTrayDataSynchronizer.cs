@@ -44,7 +44,7 @@ namespace Brilerel.WirelessConfiguration.Views
             {
                 this.UpdateActivity((IWlanMonitor)sender);
             }
-            else if (e.PropertyName == "SSID" || e.PropertyName == "IsRadioOn" || e.PropertyName == "IPAddress")
+            else if (e.PropertyName == "Ssid" || e.PropertyName == "IsRadioOn" || e.PropertyName == "IPAddress")
             {
                 this.UpdateIndication((IWlanMonitor)sender);
             }
