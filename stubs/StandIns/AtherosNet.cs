@@ -5,7 +5,6 @@ namespace Atheros.Net
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
-    using System.Linq;
     using System.Net;
     using System.Threading;
 
