@@ -119,6 +119,53 @@ namespace Brilerel.WirelessConfiguration.Tests
         }
 
         [Fact]
+        public void ALanChangeDuringARadioChangeIsAppliedAfterItAndFreesTheCommands()
+        {
+            PlugAdapter();
+            var monitor = StartMonitor();
+            monitor.EnableDisableIsRadioOffWhenLanConnectedCommand.Execute(null);
+            var context = new HoldingContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+
+            // The queued update finds the radio as the user left it: nothing to restore.
+            monitor.RadioOffCommand.Execute(null);
+            LanConnectivityObserver.IsCablePlugged = true;
+            LanConnectivityObserver.IsCablePlugged = false;
+            context.Release();
+
+            Assert.False(monitor.IsRadioOn);
+            Assert.True(monitor.RadioOnCommand.CanExecute(null));
+
+            // Switching the radio on by hand disables the option before the queued update runs.
+            monitor.RadioOnCommand.Execute(null);
+            LanConnectivityObserver.IsCablePlugged = true;
+            context.Release();
+            SynchronizationContext.SetSynchronizationContext(null);
+
+            Assert.True(monitor.IsRadioOn);
+            Assert.False(monitor.IsRadioOffWhenLanConnectedEnabled);
+            Assert.True(monitor.RadioOffCommand.CanExecute(null));
+        }
+
+        [Fact]
+        public void LanOptionRestsWhileNoAdapterIsPluggedAndReturnsWithOne()
+        {
+            var adapter = PlugAdapter();
+            var monitor = StartMonitor();
+            monitor.EnableDisableIsRadioOffWhenLanConnectedCommand.Execute(null);
+            LanConnectivityObserver.IsCablePlugged = true;
+
+            Unplug(adapter);
+            LanConnectivityObserver.IsCablePlugged = false;
+            Assert.Equal(WlanState.Nil, monitor.State);
+
+            PlugAdapter();
+            Assert.True(monitor.IsRadioOffWhenLanConnectedEnabled);
+            LanConnectivityObserver.IsCablePlugged = true;
+            Assert.False(monitor.IsRadioOn);
+        }
+
+        [Fact]
         public void LanOptionIsKeptAcrossRestarts()
         {
             PlugAdapter();

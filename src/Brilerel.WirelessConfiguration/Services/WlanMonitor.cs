@@ -522,7 +522,11 @@ namespace Brilerel.WirelessConfiguration.Services
             {
                 //This must be the scheduled action.
                 var newTask = _task as Action;
-                newTask();
+                _task = null;
+                if (this.IsRadioOffWhenLanConnectedEnabled)
+                {
+                    newTask();
+                }
             }
         }
 
@@ -554,6 +558,14 @@ namespace Brilerel.WirelessConfiguration.Services
             if (_adapter != null)
             {
                 _adapter.PropertyChanged -= this.OnAdapterPropertyChanged;
+            }
+
+            // The observer follows the adapter: released here, made anew below when the option is on.
+            if (_lanConnectivityObserver != null)
+            {
+                _lanConnectivityObserver.IsConnectedChanged -= this.OnLanConnectivityObserverIsConnectedChanged;
+                _lanConnectivityObserver.Dispose();
+                _lanConnectivityObserver = null;
             }
 
             _adapter = adapter;
