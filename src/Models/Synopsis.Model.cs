@@ -423,7 +423,7 @@ namespace Brilerel.WirelessConfiguration.Models
 		{
 			get
 			{
-				return false;
+				return this.Rssi == 0;
 			}
 		}
 
@@ -504,6 +504,8 @@ namespace Brilerel.WirelessConfiguration.Models
 					_hardwareStatus = value;
 					RaisePropertyChanged("HardwareStatus");
 					RaisePropertyChanged("IsRadioOn");
+					RaisePropertyChanged("IsCanRadioAction");
+					RaiseBtn();
 				}
 			}
 		}

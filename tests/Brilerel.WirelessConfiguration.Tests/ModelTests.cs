@@ -67,6 +67,9 @@ namespace Brilerel.WirelessConfiguration.Tests
             synopsis.Rssi = 7;
             Assert.True(synopsis.Rssi_5);
             Assert.False(synopsis.Rssi_3);
+
+            synopsis.ZeroSelf();
+            Assert.True(synopsis.Rssi_0);
         }
 
         [Fact]
