@@ -28,7 +28,7 @@ namespace Brilerel.WirelessConfiguration.Services
                 if (IsAtheros(adapter))
                 {
                     if (adapter.OperationalStatus != OperationalStatus.Up)
-                        break;
+                        continue;
 
                     var ipProperties = adapter.GetIPProperties();
                     UnicastIPAddressInformationCollection UnicastIPAddressInformationCollection = ipProperties.UnicastAddresses;
@@ -163,6 +163,7 @@ namespace Brilerel.WirelessConfiguration.Services
                     var intf = registryKey.OpenSubKey(index, false);
 
                     var obj = intf.GetValue(valueName);
+                    intf.Close();
 
                     if (null != obj)
                     {
@@ -198,7 +199,7 @@ namespace Brilerel.WirelessConfiguration.Services
             fullName = fullName.Substring(pos + partName.Length + 1);
             pos = fullName.IndexOf(' ');
 
-            boardName = fullName.Substring(0, pos);//R-Dakota
+            boardName = pos == -1 ? fullName : fullName.Substring(0, pos);//R-Dakota
 
             return boardName;
         }
