@@ -135,7 +135,8 @@ namespace Brilerel.WirelessConfiguration.Services
                         ValidateMutexAndStart(AWICDIAG_GUID, awicDiagPath, awicDiagImage);
                         ValidateMutexAndStart(AWICMGR_GUID, awicMgrPath, awicMgrImage);
 
-                        Thread.Sleep(5 * 1000);
+                        // Wait with the lock released, so that closing or a session switch need not wait.
+                        Monitor.Wait(LockAccessIsExitingOrDisconnecting, 5 * 1000);
                     }
                 }
                 finally
