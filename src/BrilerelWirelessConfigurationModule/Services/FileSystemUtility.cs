@@ -109,9 +109,10 @@ namespace Brilerel.WirelessConfiguration.Services
             StringBuilder sb = new StringBuilder((int)capacity);
 
             //succseed:1  Failed:0.  
-            GetComputerNameEx((uint)nameType, sb, ref uiTemp);
-
-            result = sb.ToString(0, (int)uiTemp);
+            if (GetComputerNameEx((uint)nameType, sb, ref uiTemp))
+            {
+                result = sb.ToString(0, (int)uiTemp);
+            }
 
             return result;
         }
