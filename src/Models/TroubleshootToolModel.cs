@@ -515,12 +515,12 @@ namespace Brilerel.WirelessConfiguration.Models
 			public string SerialNumber { get; set; }
 			public string DriverVersion { get; set; }
 
-			private string _driverData;
+			private string _driverDate;
 			public string DriverDate
 			{
 				get
 				{
-					return _driverData;
+					return _driverDate;
 				}
 				set
 				{
@@ -533,8 +533,8 @@ namespace Brilerel.WirelessConfiguration.Models
 							int year = Convert.ToInt32(beginDates[0]);
 							int month = Convert.ToInt32(beginDates[1]);
 							int day = Convert.ToInt32(beginDates[2]);
-							DateTime value1 = new DateTime(year, month, day);
-							_driverData = value1.ToShortDateString();
+							DateTime driverDate = new DateTime(year, month, day);
+							_driverDate = driverDate.ToShortDateString();
 						}
 						catch (Exception ex)
 						{

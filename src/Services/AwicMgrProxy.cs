@@ -14,8 +14,8 @@ namespace Brilerel.WirelessConfiguration.Services
         public AwicMgrProxy() : base(IPC_CONTROL_PORT)
         {
             this.Initialize();
-            IAppClosable appClosger = ServiceLocator.GetInstance<IAppClosable>();
-            appClosger.Disposing += this.OnApplicationDisposing;
+            IAppClosable appClosable = ServiceLocator.GetInstance<IAppClosable>();
+            appClosable.Disposing += this.OnApplicationDisposing;
             global::Microsoft.Win32.SystemEvents.SessionSwitch += SystemEvents_SessionSwitch;
         }
 

@@ -105,13 +105,13 @@ namespace Brilerel.WirelessConfiguration.Services
         {
             string result = string.Empty;
             uint capacity = 1000;
-            uint uiTemp = capacity;
+            uint size = capacity;
             StringBuilder sb = new StringBuilder((int)capacity);
 
             //succseed:1  Failed:0.  
-            if (GetComputerNameEx((uint)nameType, sb, ref uiTemp))
+            if (GetComputerNameEx((uint)nameType, sb, ref size))
             {
-                result = sb.ToString(0, (int)uiTemp);
+                result = sb.ToString(0, (int)size);
             }
 
             return result;

@@ -9,14 +9,14 @@ namespace Brilerel.WirelessConfiguration.Services
 
         public static System.Timers.Timer CreateTimter(SynchronizationContext SynchronizationContext, int timespan, SendOrPostCallback callbackfunc,Boolean IsEnabled) 
         {
-            System.Timers.Timer timter = new System.Timers.Timer(timespan);
-            timter.Interval = timespan;
-            timter.Enabled = IsEnabled;
-            timter.Elapsed += (sender, e) =>
+            System.Timers.Timer timer = new System.Timers.Timer(timespan);
+            timer.Interval = timespan;
+            timer.Enabled = IsEnabled;
+            timer.Elapsed += (sender, e) =>
             {
                 SynchronizationContext.Post(callbackfunc, null);
             };
-            return timter;
+            return timer;
         }
     }
 }

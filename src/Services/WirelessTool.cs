@@ -31,13 +31,13 @@ namespace Brilerel.WirelessConfiguration.Services
                         continue;
 
                     var ipProperties = adapter.GetIPProperties();
-                    UnicastIPAddressInformationCollection UnicastIPAddressInformationCollection = ipProperties.UnicastAddresses;
+                    UnicastIPAddressInformationCollection unicastAddresses = ipProperties.UnicastAddresses;
 
-                    foreach (UnicastIPAddressInformation UnicastIPAddressInformation in UnicastIPAddressInformationCollection)
+                    foreach (UnicastIPAddressInformation unicastAddress in unicastAddresses)
                     {
-                        if (UnicastIPAddressInformation.Address.AddressFamily == AddressFamily.InterNetworkV6)
+                        if (unicastAddress.Address.AddressFamily == AddressFamily.InterNetworkV6)
                         {
-                            ipv6Address = UnicastIPAddressInformation.Address.ToString();
+                            ipv6Address = unicastAddress.Address.ToString();
                             return ipv6Address;
                         }
                     }
@@ -87,14 +87,14 @@ namespace Brilerel.WirelessConfiguration.Services
 
                     if (null != currKey)
                     {
-                        string temp = GetRegisterAdatper(currKey, "InfSection");
+                        string infSection = GetRegisterAdatper(currKey, "InfSection");
                         // R-Dakota_AR9380.Atheros_Commn
-                        int p1 = temp.LastIndexOf('_');
-                        int p2 = temp.LastIndexOf('.');
+                        int p1 = infSection.LastIndexOf('_');
+                        int p2 = infSection.LastIndexOf('.');
 
                         if (p1 >= 0 && p2 > p1)
                         {
-                            boardName = "AR" + temp.Substring(p1 + 1, p2 - p1 - 1);
+                            boardName = "AR" + infSection.Substring(p1 + 1, p2 - p1 - 1);
                         }
                     }
 
@@ -125,10 +125,10 @@ namespace Brilerel.WirelessConfiguration.Services
                         {
                             if (GetRegisterAdatper(key, "NetCfgInstanceId") == nt.Id)
                             {
-                                string tempStr = GetRegisterAdatper(key, "MatchingDeviceId");
-                                if (tempStr.Length >= 12)
+                                string matchingDeviceId = GetRegisterAdatper(key, "MatchingDeviceId");
+                                if (matchingDeviceId.Length >= 12)
                                 {
-                                    if (tempStr.ToLower().Contains("pci\\ven_168c") || tempStr.ToLower().Contains("usb\\vid_0cf3"))
+                                    if (matchingDeviceId.ToLower().Contains("pci\\ven_168c") || matchingDeviceId.ToLower().Contains("usb\\vid_0cf3"))
                                     {
                                         return true;
                                     }

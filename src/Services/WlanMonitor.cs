@@ -170,14 +170,14 @@ namespace Brilerel.WirelessConfiguration.Services
                     return false;
                 }
 
-                WlanPhyRadioState rdio = _adapter.RadioState;
-                if (rdio == null)
+                WlanPhyRadioState radioState = _adapter.RadioState;
+                if (radioState == null)
                 {
                     
                     return false;
                 }
 
-                if (rdio.HardwareRadioState != Dot11RadioState.On || rdio.SoftwareRadioState != Dot11RadioState.On)
+                if (radioState.HardwareRadioState != Dot11RadioState.On || radioState.SoftwareRadioState != Dot11RadioState.On)
                 {
                     return false;
                 }
@@ -251,7 +251,7 @@ namespace Brilerel.WirelessConfiguration.Services
                     Settings.IsRadioEnabled = this.IsRadioOn;
 
                     CompleteTask(completeHandler);
-                    this.RaiseRadioSateChanged();
+                    this.RaiseRadioStateChanged();
                 };
 
             _adapter.PropertyChanged -= this.OnAdapterPropertyChanged;
@@ -313,7 +313,7 @@ namespace Brilerel.WirelessConfiguration.Services
                     Settings.IsRadioEnabled = this.IsRadioOn;
 
                     CompleteTask(completeHandler);
-                    this.RaiseRadioSateChanged();
+                    this.RaiseRadioStateChanged();
                 };
 
             _adapter.PropertyChanged -= this.OnAdapterPropertyChanged;
@@ -450,14 +450,14 @@ namespace Brilerel.WirelessConfiguration.Services
                         }
 
                         CompleteTask(completeHandler);
-                        this.RaiseRadioSateChanged();
+                        this.RaiseRadioStateChanged();
                     };
 
                 _adapter.PropertyChanged -= this.OnAdapterPropertyChanged;
                 _adapter.PropertyChanged += completeHandler;
                 _task = completeHandler;
                 _adapter.SetRadioStateAsync(Dot11RadioState.Off);
-                this.RaiseRadioSateChanged();
+                this.RaiseRadioStateChanged();
             }
             else if (!_lanConnectivityObserver.IsConnected)
             {
@@ -468,7 +468,7 @@ namespace Brilerel.WirelessConfiguration.Services
                 if (_task != null)
                 {
                     _task = null;
-                    this.RaiseRadioSateChanged();
+                    this.RaiseRadioStateChanged();
                 }
             }
         }
@@ -496,13 +496,13 @@ namespace Brilerel.WirelessConfiguration.Services
                     _adapter.PropertyChanged += this.OnAdapterPropertyChanged;
 
                     this.CompleteTask(completeHandler);
-                    this.RaiseRadioSateChanged();
+                    this.RaiseRadioStateChanged();
                 };
             this._adapter.PropertyChanged -= this.OnAdapterPropertyChanged;
             this._adapter.PropertyChanged += completeHandler;
             _task = completeHandler;
             _adapter.SetRadioStateAsync(newState);
-            this.RaiseRadioSateChanged();
+            this.RaiseRadioStateChanged();
         }
 
         #endregion
@@ -530,7 +530,7 @@ namespace Brilerel.WirelessConfiguration.Services
             }
         }
 
-        void RaiseRadioSateChanged()
+        void RaiseRadioStateChanged()
         {
             this.RadioOnCommand.RaiseCanExecuteChanged();
             this.RadioOffCommand.RaiseCanExecuteChanged();
@@ -598,7 +598,7 @@ namespace Brilerel.WirelessConfiguration.Services
 
                  
                
-                this.RaiseRadioSateChanged();
+                this.RaiseRadioStateChanged();
             }
 
             this.RaisePropertyChanged("AdapterName", "State", "Ssid", "SignalQuality", "IPAddress");
@@ -629,7 +629,7 @@ namespace Brilerel.WirelessConfiguration.Services
                 }
 
                 Logging.Info("WlanMonitor.OnAdapterPropertyChanged -> IsRadioOn = {0}, IsRadioEnabled = {1}, IsRadioOffWhenLanConnectedEnabled = {2}.", IsRadioOn, Settings.IsRadioEnabled, this.IsRadioOffWhenLanConnectedEnabled);
-                this.RaiseRadioSateChanged();
+                this.RaiseRadioStateChanged();
             }
             else if (e.PropertyName == "ConnectionAttributes")
             {
