@@ -11,8 +11,7 @@ namespace Brilerel.WirelessConfiguration
         {
             get
             {
-                var enabled = ConfigurationSettings.Default.GetValueByKey<bool>(IS_RADIO_OFF_WHEN_LAN_CONNECTED, false);
-                return enabled;
+                return ConfigurationSettings.Default.GetValueByKey<bool>(IS_RADIO_OFF_WHEN_LAN_CONNECTED, false);
             }
             set
             {

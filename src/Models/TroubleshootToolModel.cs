@@ -524,12 +524,11 @@ namespace Brilerel.WirelessConfiguration.Models
 				}
 				set
 				{
-					string val = value;
-					if (val != null && val.Length > 0)
+					if (value != null && value.Length > 0)
 					{
 						try
 						{
-							string[] beginDates = val.Split('-');
+							string[] beginDates = value.Split('-');
 							int year = Convert.ToInt32(beginDates[0]);
 							int month = Convert.ToInt32(beginDates[1]);
 							int day = Convert.ToInt32(beginDates[2]);
@@ -538,7 +537,7 @@ namespace Brilerel.WirelessConfiguration.Models
 						}
 						catch (Exception ex)
 						{
-							Brilerel.Infrastructure.Logging.Info("troubleshooting DriverDate exception=" + ex.Message + ",vlaue=" + val);
+							Brilerel.Infrastructure.Logging.Info("troubleshooting DriverDate exception=" + ex.Message + ",vlaue=" + value);
 						}
 					}
 				}

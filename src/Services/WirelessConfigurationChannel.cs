@@ -74,7 +74,6 @@ namespace Brilerel.WirelessConfiguration.Services
     {
         public void Process(IMarkupEvent data, IWirelessConfigurationProxy context)
         {
-            var e = (StatusEvent)data;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Brilerel.WirelessConfiguration.Services
 
             IAppClosable _appClosable = ServiceLocator.GetInstance<IAppClosable>();
 
-            (_appClosable as IClosable).Disposing += OnApplicationDisposing;
+            _appClosable.Disposing += OnApplicationDisposing;
 
             //会话调度 Added for Turn-Off awic
             SystemEvents.SessionSwitch += new SessionSwitchEventHandler(SystemEvents_SessionSwitch);
@@ -435,19 +435,12 @@ namespace Brilerel.WirelessConfiguration.Services
         [MarkupEventHandler(typeof(StopTestEvent))]
         private void onStopTest(IMarkupEvent markupEvent, IWirelessConfigurationProxy context)
         {
-            StopTestEvent _event = (StopTestEvent)markupEvent;
-
-            string _stoptest = _event.Parameter;
-
             this.TroubleshootData.TroubleshootingRun = TroubleShootingRunStaus.TroubleShootingComplete;
         }
 
         [MarkupEventHandler(typeof(CardPlugOutEvent))]
         private void onCardPlugOut(IMarkupEvent markupEvent, IWirelessConfigurationProxy context)
         {
-            CardPlugOutEvent _event = (CardPlugOutEvent)markupEvent;
-            string _stoptest = _event.Parameter;
-
             IsCardIn = false;
 
             Logging.Info("WirelessConfigurationProxy onCardPlugOut");

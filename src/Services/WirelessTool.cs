@@ -37,8 +37,7 @@ namespace Brilerel.WirelessConfiguration.Services
                     {
                         if (unicastAddress.Address.AddressFamily == AddressFamily.InterNetworkV6)
                         {
-                            ipv6Address = unicastAddress.Address.ToString();
-                            return ipv6Address;
+                            return unicastAddress.Address.ToString();
                         }
                     }
                 }
@@ -188,8 +187,6 @@ namespace Brilerel.WirelessConfiguration.Services
 
         private static String GetAdapterBoardName(String fullName, String partName)
         {
-            String boardName = String.Empty;
-
             int pos = fullName.IndexOf(partName);
             if (pos == -1)
             {
@@ -199,9 +196,7 @@ namespace Brilerel.WirelessConfiguration.Services
             fullName = fullName.Substring(pos + partName.Length + 1);
             pos = fullName.IndexOf(' ');
 
-            boardName = pos == -1 ? fullName : fullName.Substring(0, pos);//R-Dakota
-
-            return boardName;
+            return pos == -1 ? fullName : fullName.Substring(0, pos);//R-Dakota
         }
     }
 }

@@ -121,8 +121,7 @@ namespace Brilerel.WirelessConfiguration.Services
                     return 0;
                 }
 
-                var signalQuality = _connectionAttributes.AssociationAttributes.SignalQuality;
-                return signalQuality;
+                return _connectionAttributes.AssociationAttributes.SignalQuality;
             }
         }
 
@@ -140,8 +139,7 @@ namespace Brilerel.WirelessConfiguration.Services
                     return null;
                 }
 
-                var ssid = _connectionAttributes.AssociationAttributes.FriendlySsid;
-                return ssid;
+                return _connectionAttributes.AssociationAttributes.FriendlySsid;
             }
         }
 
@@ -154,8 +152,7 @@ namespace Brilerel.WirelessConfiguration.Services
                     return null;
                 }
 
-                var ipAddress = _adapter.IPAddress;
-                return ipAddress;
+                return _adapter.IPAddress;
             }
         }
 
@@ -402,8 +399,7 @@ namespace Brilerel.WirelessConfiguration.Services
                 return;
             }
 
-            var isEnabled = this.IsRadioOffWhenLanConnectedEnabled;
-            this.IsRadioOffWhenLanConnectedEnabled = !isEnabled;
+            this.IsRadioOffWhenLanConnectedEnabled = !this.IsRadioOffWhenLanConnectedEnabled;
         }
 
         bool CanEnableDisableIsRadioOffWhenLanConnected(object parameter)
