@@ -17,7 +17,7 @@ namespace Brilerel.WirelessConfiguration.Services
         public const int KEY_QUERY_VALUE = 0x0001;
         // Accesses the 64-bit registry view, also from a 32-bit application.
         public const int KEY_WOW64_64KEY = 0x0100;
-        public const int KEY_ALL_WOW64 = 0x0001 | 0x0100;//KEY_QUERY_VALUE | KEY_WOW64_64KEY;
+        public const int KEY_ALL_WOW64 = KEY_QUERY_VALUE | KEY_WOW64_64KEY;
         public static readonly UIntPtr HKEY_LOCAL_MACHINE = new UIntPtr(0x80000002);
         /// <summary>
         /// Name types for GetComputerNameEx.
