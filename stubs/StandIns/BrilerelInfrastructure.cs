@@ -89,14 +89,10 @@ namespace Brilerel.Infrastructure
         }
     }
 
-    public interface IClosable
+    /// <summary>The application itself; the host registers it and raises Disposing when it closes.</summary>
+    public interface IAppClosable
     {
         event EventHandler Disposing;
-    }
-
-    /// <summary>The application itself; the host registers it and raises Disposing when it closes.</summary>
-    public interface IAppClosable : IClosable
-    {
     }
 
     public interface IUnloadable
