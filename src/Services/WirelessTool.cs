@@ -19,8 +19,6 @@ namespace Brilerel.WirelessConfiguration.Services
 
         public static String GetIPV6Address()
         {
-            string ipv6Address = string.Empty;
-
             NetworkInterface[] networkInterface = NetworkInterface.GetAllNetworkInterfaces();
 
             foreach (NetworkInterface adapter in networkInterface)
@@ -42,7 +40,7 @@ namespace Brilerel.WirelessConfiguration.Services
                     }
                 }
             }
-            return ipv6Address;
+            return string.Empty;
         }
 
         public static AdapterInfo GetAdapterInfoNet()
